@@ -1,0 +1,118 @@
+using System;
+
+namespace _brinomex.ViewMBook.NMD
+{
+	#region 枚举 ParagraphType
+	#region 枚举说明
+	/// <summary>
+	/// 文章段落类型类实现
+	/// </summary>
+	#endregion
+	public enum ParagraphType
+	{
+		/// <summary>
+		/// 文本
+		/// </summary>
+		txt,
+		/// <summary>
+		/// 图片
+		/// </summary>
+		pic,
+		/// <summary>
+		/// Adv
+		/// </summary>
+		adv,
+		/// <summary>
+		/// 音频
+		/// </summary>
+		aud
+	}
+	#endregion
+
+	#region 类 Paragraph
+	#region 类说明
+	/// <summary>
+	/// Paragraph 文章段落类实现
+	/// </summary>
+	#endregion
+	public class Paragraph
+	{
+		public Paragraph()
+		{}
+
+		#region 属性
+		#region 属性 Type
+		#region 属性说明
+		/// <summary>
+		/// 段落类型属性
+		/// </summary>
+		#endregion
+		public ParagraphType Type
+		{
+			set
+			{
+				type = value;
+			}
+			get
+			{
+				return type;
+			}
+		}
+		#endregion
+
+		#region 属性 Name
+		#region 属性说明
+		/// <summary>
+		/// 名称属性
+		/// </summary>
+		#endregion
+		public string Name
+		{
+			set
+			{
+				name = value;
+			}
+			get
+			{
+				return name;
+			}
+		}
+		#endregion
+
+		#region 属性 Ref
+		#region 属性说明
+		/// <summary>
+		/// 引用属性
+		/// </summary>
+		#endregion
+		public int Ref
+		{
+			set
+			{
+				re_f = value;
+			}
+			get
+			{
+				return re_f;
+			}
+		}
+		#endregion
+        #endregion
+
+        #region 变量
+		/// <summary>
+		/// 引用
+		/// </summary>
+		private int re_f;
+		/// <summary>
+		/// 名称
+		/// </summary>
+		private string name;
+		/// <summary>
+		/// 类型
+		/// </summary>
+		private ParagraphType type;
+		#endregion
+	}
+	#endregion
+}
