@@ -637,7 +637,7 @@ namespace _brinomex.ViewMBook
 				string path;
 				foreach (Image image in umdFile.MHsChapterJpg)
 				{
-					path = string.Format("{0}\\{1}_{2}.jpg", folder, umdFile.Title, count);
+					path = Path.Combine(folder, string.Format("{0}_{1}.jpg", umdFile.Title, count));
 					image.Save(path);
 					count++;
 				}
@@ -660,7 +660,7 @@ namespace _brinomex.ViewMBook
 				foreach (int index in listView1.SelectedIndices)
 				{
 					image = umdFile.MHsChapterJpg[index] as Image;
-					path = string.Format("{0}\\{1}_{2}.jpg", folder, umdFile.Title, count);
+					path = Path.Combine(folder, string.Format("{0}_{1}.jpg", umdFile.Title, count));
 					image.Save(path);
 					count++;
 				}

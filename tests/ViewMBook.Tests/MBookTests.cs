@@ -1,0 +1,87 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Xunit;
+
+namespace _brinomex.ViewMBook.Tests
+{
+	/// <summary>
+	/// The book classes of src/MBook as the program calls them.
+	/// </summary>
+	public class MBookTests
+	{
+		[Fact]
+		public void Job12_ReadersRefuseAnotherHeader()
+		{
+			byte[] bytes = new byte[] { 1, 2, 3, 4, 0x23, 0, 0 };
+			Assert.Throws<ApplicationException>(delegate { new NMD.NMDFile().Read(new BinaryReader(new MemoryStream(bytes))); });
+			Assert.Throws<ApplicationException>(delegate { new UMD.UMDFile().Read(new BinaryReader(new MemoryStream(bytes))); });
+		}
+
+		[Fact]
+		public void Job13_MakeWritesABookThatReadsBack()
+		{
+			string folder = Books.Folder();
+			string old = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = folder;
+			try
+			{
+				for (int i = 0; i < 4; i++) File.WriteAllBytes("c:\\" + i + ".jpg", Books.Picture(Color.FromArgb(i * 60, 0, 0), ImageFormat.Jpeg));
+				NMD.NMDFile made = new NMD.NMDFile();
+				made.Title = "标题";
+				made.Author = "作者";
+				made.Make("book.nmd");
+			}
+			finally { Environment.CurrentDirectory = old; }
+
+			NMD.NMDFile book = new NMD.NMDFile();
+			Assert.True(book.Read(Path.Combine(folder, "book.nmd")));
+			Assert.Equal("标题", book.Title);
+			Assert.Equal("作者", book.Author);
+			Assert.Equal(2, book.txtData.Count);
+			Assert.Equal(4, book.Data.Count);
+			Assert.IsAssignableFrom<Image>(book.Data[3]);
+			NMD.Chapter chapter = (NMD.Chapter)Assert.Single(book.Chapters);
+			Assert.Equal("测试01", chapter.Name);
+			Assert.Equal(6, chapter.Count);
+			Assert.Equal(NMD.ParagraphType.pic, chapter[0].Type);
+			Assert.Equal("haibao_1", chapter[0].Name);
+			Assert.Equal(NMD.ParagraphType.adv, chapter[1].Type);
+			Assert.Equal(0, chapter[1].Ref);
+			Assert.Equal(NMD.ParagraphType.txt, chapter[5].Type);
+			Assert.Equal(2, chapter[5].Ref);
+		}
+
+		[Fact]
+		public void Job14_ChapterMarkupParsesAndWritesBack()
+		{
+			NMD.Chapter chapter = new NMD.Chapter("<chapter><p type=\"txt\"><ref>1</ref></p><p type=\"aud\"><name>歌</name><ref>3</ref></p><p type=\"adv\"><name>广告</name></p></chapter>");
+			Assert.Equal(3, chapter.Count);
+			Assert.Equal(NMD.ParagraphType.txt, chapter[0].Type);
+			Assert.Null(chapter[0].Name);
+			Assert.Equal(1, chapter[0].Ref);
+			Assert.Equal(NMD.ParagraphType.aud, chapter[1].Type);
+			Assert.Equal("歌", chapter[1].Name);
+			Assert.Equal(3, chapter[1].Ref);
+			Assert.Equal("<chapter><p type=\"txt\"><name></name><ref>1</ref></p><p type=\"aud\"><name>歌</name><ref>3</ref></p><p type=\"adv\"><name>广告</name></p></chapter>",
+				chapter.ToString());
+		}
+
+		[Fact]
+		public void Job15_ChapterCollectionKeepsOrderAndFindsByTitle()
+		{
+			UMD.ChapterCollection chapters = new UMD.ChapterCollection();
+			chapters.Add(new UMD.Chapter("一", "a"));
+			chapters.Add(new UMD.Chapter("三", "c"));
+			chapters.Insert(1, new UMD.Chapter("二", "b"));
+			Assert.Equal(1, chapters.IndexOf("二"));
+			Assert.Equal("c", chapters[2].Content);
+			chapters.Remove("一");
+			chapters.Remove("无");
+			Assert.Equal(2, chapters.Count);
+			Assert.Equal("二", chapters[0].Text);
+			Assert.Equal(-1, chapters.IndexOf("一"));
+		}
+	}
+}
