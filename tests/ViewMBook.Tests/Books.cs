@@ -34,6 +34,22 @@ namespace _brinomex.ViewMBook.Tests
 			return stream.ToArray();
 		}
 
+		/// <summary>
+		/// An NMD book that NMDFile.Make writes, with the pictures c:\0.jpg..c:\3.jpg it reads as relative names.
+		/// </summary>
+		public static string Nmd(NMD.NMDFile book)
+		{
+			string old = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Folder();
+			try
+			{
+				for (int i = 0; i < 4; i++) File.WriteAllBytes("c:\\" + i + ".jpg", Picture(Color.FromArgb(i * 60, 0, 0), ImageFormat.Jpeg));
+				book.Make("book.nmd");
+				return Path.GetFullPath("book.nmd");
+			}
+			finally { Environment.CurrentDirectory = old; }
+		}
+
 		static void Section(BinaryWriter w, int type, byte[] data)
 		{
 			w.Write((byte)'#'); w.Write((ushort)type); w.Write((byte)0); w.Write((byte)(data.Length + 5)); w.Write(data);

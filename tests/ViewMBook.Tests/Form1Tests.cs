@@ -93,16 +93,7 @@ namespace _brinomex.ViewMBook.Tests
 		[Fact]
 		public void Job5_NmdShowsChapterTextsAndPictures()
 		{
-			string folder = Books.Folder();
-			string old = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = folder;
-			try
-			{
-				for (int i = 0; i < 4; i++) File.WriteAllBytes("c:\\" + i + ".jpg", Books.Picture(Color.Red, ImageFormat.Jpeg));
-				new NMD.NMDFile().Make("book.nmd");
-			}
-			finally { Environment.CurrentDirectory = old; }
-			Form1 form = new Form1(new string[] { Path.Combine(folder, "book.nmd") });
+			Form1 form = new Form1(new string[] { Books.Nmd(new NMD.NMDFile()) });
 			Assert.Equal("未命名-SampleAuthor", Label(form));
 			Assert.Equal(406, form.Width);
 			Assert.Equal("测试01", ((ListView)Books.Get(form, "listViewChapters")).Items[0].Text);

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using Xunit;
 
@@ -22,21 +21,13 @@ namespace _brinomex.ViewMBook.Tests
 		[Fact]
 		public void Job13_MakeWritesABookThatReadsBack()
 		{
-			string folder = Books.Folder();
-			string old = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = folder;
-			try
-			{
-				for (int i = 0; i < 4; i++) File.WriteAllBytes("c:\\" + i + ".jpg", Books.Picture(Color.FromArgb(i * 60, 0, 0), ImageFormat.Jpeg));
-				NMD.NMDFile made = new NMD.NMDFile();
-				made.Title = "标题";
-				made.Author = "作者";
-				made.Make("book.nmd");
-			}
-			finally { Environment.CurrentDirectory = old; }
+			NMD.NMDFile made = new NMD.NMDFile();
+			made.Title = "标题";
+			made.Author = "作者";
+			string path = Books.Nmd(made);
 
 			NMD.NMDFile book = new NMD.NMDFile();
-			Assert.True(book.Read(Path.Combine(folder, "book.nmd")));
+			Assert.True(book.Read(path));
 			Assert.Equal("标题", book.Title);
 			Assert.Equal("作者", book.Author);
 			Assert.Equal(2, book.txtData.Count);
