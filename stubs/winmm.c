@@ -3,6 +3,7 @@
  * winmm.dll's mciSendString and mciGetErrorString, kernel32.dll's GetShortPathName.
  * Built into libwinmm.so and libkernel32.so, found by Mono through LD_LIBRARY_PATH.
  * There is no sound device here: "play" writes one line "MCI play <path>" to stderr.
+ * As on Windows, "play", "stop" and "close" of an alias that is not open answer MCIERR_INVALID_DEVICE_NAME.
  */
 #include <stdio.h>
 #include <string.h>
@@ -64,10 +65,11 @@ int mciSendString(const char *command, char *ret, int retLength, void *hwnd)
 		fprintf(stderr, "MCI play %s\n", devices[i].path);
 		return 0;
 	}
-	if (strncmp(command, "stop ", 5) == 0) return 0;
+	if (strncmp(command, "stop ", 5) == 0) return find_device(command + 5) < 0 ? MCIERR_INVALID_DEVICE_NAME : 0;
 	if (strncmp(command, "close ", 6) == 0)
 	{
-		if ((i = find_device(command + 6)) >= 0) devices[i].open = 0;
+		if ((i = find_device(command + 6)) < 0) return MCIERR_INVALID_DEVICE_NAME;
+		devices[i].open = 0;
 		return 0;
 	}
 	return MCIERR_UNRECOGNIZED_COMMAND;

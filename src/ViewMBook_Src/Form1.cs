@@ -168,7 +168,9 @@ namespace _brinomex.ViewMBook
 				if (umdFile.MHsChapterJpg.Count == 0) return;
 				panel1.Visible = true;
 				imageList1.Images.Clear();
-				imageList1.ImageSize = pbCover.Image.Size;
+				// 图片列表的尺寸最大为256，过大时按比例缩小
+				float scale = Math.Min(1f, 256f / Math.Max(pbCover.Image.Width, pbCover.Image.Height));
+				imageList1.ImageSize = new Size((int)(pbCover.Image.Width * scale), (int)(pbCover.Image.Height * scale));
 				foreach (Image image in umdFile.MHsChapterJpg) imageList1.Images.Add(image);
 				listView1.LargeImageList = imageList1;
 				listView1.Clear();

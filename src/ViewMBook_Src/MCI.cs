@@ -157,8 +157,8 @@ namespace _brinomex.ViewMBook{
 				// open 
 				if(m_FileName!="") 
 				{ 
-					// 关闭MCI设备
-					SendCommand("close " + m_Alias);
+					// 关闭可能已打开的MCI设备，尚未打开时不提示错误
+					mciSendString("close " + m_Alias, null, 0, IntPtr.Zero);
 					// 打开MCI设备
 					SendCommand("open \"" + ValidateAndTrimFileName(m_FileName,false) + "\" alias " + m_Alias); 
 				} 
@@ -230,8 +230,8 @@ namespace _brinomex.ViewMBook{
 		public clsMCI(string Filename,string Alias,int DesHwnd) 
 		{ 
 			// 赋值属性
-			this.FileName = Filename; 
 			this.Alias = Alias; 
+			this.FileName = Filename; 
 			this.DesHwnd = DesHwnd; 
 		} 		
 		#endregion

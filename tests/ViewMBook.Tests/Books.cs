@@ -25,9 +25,9 @@ namespace _brinomex.ViewMBook.Tests
 			return folder;
 		}
 
-		public static byte[] Picture(Color color, ImageFormat format)
+		public static byte[] Picture(Color color, ImageFormat format, int width = 8, int height = 8)
 		{
-			Bitmap bitmap = new Bitmap(8, 8);
+			Bitmap bitmap = new Bitmap(width, height);
 			using (Graphics g = Graphics.FromImage(bitmap)) g.Clear(color);
 			MemoryStream stream = new MemoryStream();
 			bitmap.Save(stream, format);

@@ -77,7 +77,7 @@ namespace _brinomex.ViewMBook.Tests
 		public void Job4_PictureUmdCaptionsEachPictureWithItsChapter()
 		{
 			byte[][] pictures = new byte[][] {
-				Books.Picture(Color.Red, ImageFormat.Jpeg), Books.Picture(Color.Green, ImageFormat.Jpeg), Books.Picture(Color.Blue, ImageFormat.Jpeg) };
+				Books.Picture(Color.Red, ImageFormat.Jpeg, 400, 200), Books.Picture(Color.Green, ImageFormat.Jpeg), Books.Picture(Color.Blue, ImageFormat.Jpeg) };
 			string path = Books.Umd(Path.Combine(Books.Folder(), "pictures.umd"), 2, new string[] { "甲", "乙" }, new int[] { 0, 2 }, pictures, null);
 			Form1 form = new Form1(new string[] { path });
 			ListView list = (ListView)Books.Get(form, "listView1");
@@ -85,6 +85,8 @@ namespace _brinomex.ViewMBook.Tests
 			Assert.Equal("甲", list.Items[0].Text);
 			Assert.Equal("甲", list.Items[1].Text);
 			Assert.Equal("乙", list.Items[2].Text);
+			// the list's pictures are at most 256 on a side, in the first picture's proportions
+			Assert.Equal(new Size(256, 128), ((ImageList)Books.Get(form, "imageList1")).ImageSize);
 			// no cover in the book: the first picture stands for it
 			UMD.UMDFile book = (UMD.UMDFile)Books.Get(form, "umdFile");
 			Assert.Same(book.MHsChapterJpg[0], ((PictureBox)Books.Get(form, "pbCover")).Image);
@@ -127,6 +129,8 @@ namespace _brinomex.ViewMBook.Tests
 			// the device the click opened plays again without an MCI error box
 			clsMCI player = (clsMCI)Books.Get(form, "mp");
 			Assert.Equal(0, Books.Boxes(delegate { player.play(); }));
+			// a player made with its file and alias at once opens the file under that alias
+			Assert.Equal(0, Books.Boxes(delegate { new clsMCI(Path.Combine(folder, "song.mp3"), "song", 0).play(); }));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using Xunit;
 
@@ -16,6 +17,38 @@ namespace _brinomex.ViewMBook.Tests
 			byte[] bytes = new byte[] { 1, 2, 3, 4, 0x23, 0, 0 };
 			Assert.Throws<ApplicationException>(delegate { new NMD.NMDFile().Read(new BinaryReader(new MemoryStream(bytes))); });
 			Assert.Throws<ApplicationException>(delegate { new UMD.UMDFile().Read(new BinaryReader(new MemoryStream(bytes))); });
+		}
+
+		[Fact]
+		public void Job2_ReadersOpenTheBookForReadingOnly()
+		{
+			string umd = Books.Umd(Path.Combine(Books.Folder(), "book.umd"), 2, new string[] { "甲" }, new int[] { 0 },
+				new byte[][] { Books.Picture(Color.Red, ImageFormat.Jpeg) }, null);
+			string nmd = Books.Nmd(new NMD.NMDFile());
+			// another reader shares each file for reading only, as a read-only file or medium does
+			using (new FileStream(umd, FileMode.Open, FileAccess.Read, FileShare.Read))
+			using (new FileStream(nmd, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				Assert.True(new UMD.UMDFile().Read(umd));
+				Assert.True(new NMD.NMDFile().Read(nmd));
+			}
+		}
+
+		[Fact]
+		public void Job5_NmdReaderSkipsTheMetadataItDoesNotKeep()
+		{
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(stream);
+			writer.Write(3685404959);
+			foreach (byte type in new byte[] { 90, 0xF1, 99 })
+			{
+				writer.Write('%'); writer.Write(type); writer.Write((short)4); writer.Write(new byte[] { 1, 2, 3, 4 });
+			}
+			writer.Write('%'); writer.Write((byte)2); writer.Write((short)4); writer.Write(System.Text.Encoding.Unicode.GetBytes("作者"));
+			stream.Position = 0;
+			NMD.NMDFile book = new NMD.NMDFile();
+			book.Read(new BinaryReader(stream));
+			Assert.Equal("作者", book.Author);
 		}
 
 		[Fact]

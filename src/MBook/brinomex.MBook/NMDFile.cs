@@ -258,7 +258,7 @@ namespace _brinomex.ViewMBook.NMD
 		public bool Read(string file)
 		{
 			bool ret = false;
-			BinaryReader reader = new BinaryReader(new FileStream(file, FileMode.Open));
+			BinaryReader reader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read));
 			try 
 			{
 				Read(reader);
@@ -362,20 +362,29 @@ namespace _brinomex.ViewMBook.NMD
 						this.语言编码版本=ReadStr(reader,length);
 						break;
 					case 0xF1:
+						reader.ReadBytes(length);
 						break;
 					case 90:
+						reader.ReadBytes(length);
 						break;
 					case 91:
+						reader.ReadBytes(length);
 						break;
 					case 92:
+						reader.ReadBytes(length);
 						break;
 					case 93:
+						reader.ReadBytes(length);
 						break;
 					case 94:
+						reader.ReadBytes(length);
 						break;
 					case 95:
+						reader.ReadBytes(length);
 						break;
-					
+					default:
+						reader.ReadBytes(length);
+						break;
 				}
 				return true;
 			}

@@ -111,7 +111,7 @@ namespace _brinomex.ViewMBook.UMD
 		public bool Read(string file)
 		{
 			bool ret = false;
-			BinaryReader reader = new BinaryReader(new FileStream(file, FileMode.Open));
+			BinaryReader reader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read));
 			try
 			{
 				Read(reader);

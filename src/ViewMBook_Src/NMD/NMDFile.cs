@@ -101,7 +101,7 @@ namespace _brinomex.ViewMBook.NMD
             writer.Write(0x5F6C6863); // chl_
             writer.Write(0x72617400); // 'tar'<0x00>
             writer.Write(0);          // 结构块长度
-            writer.Write(0);          // 章节数
+            writer.Write(cha.Length); // 章节数
 
             writer.Write(0);
             
@@ -109,7 +109,7 @@ namespace _brinomex.ViewMBook.NMD
             writer.Write(0x5F646964); // did_
             writer.Write(0x6E617300); // 'nas'<0x00>
             writer.Write(0);        // 结构块长度
-            writer.Write(0);        // 计数
+            writer.Write(data.Length); // 计数
 
             writer.Write(0);        // 内容长度(4字节)
             
@@ -128,19 +128,23 @@ namespace _brinomex.ViewMBook.NMD
 				
 				writer.Write(chap.Name.Length * 2 + 2);
 				writer.Write(0);
+				writer.Write(Encoding.Unicode.GetBytes(chap.Name));
 				// 循环写入章节的所有段落
 				foreach (Paragraph para in chap)
 				{					
 					switch(para.Type)
 					{
 						case ParagraphType.txt:
-							writer.Write(3);		// 标记为文字段落
-							
+							writer.Write(0x5F646964);	// did_ 段落标记
+							writer.Write(0);
+							writer.Write(0);		// 段落长度
+							writer.Write(0);		// 标记为文字段落
+							writer.Write(0);
 							writer.Write(para.Name.Length * 2);
 							writer.Write(0);
 							writer.Write(0x84540000);
 							writer.Write(0x00000100);
-							writer.Write((uint)(cha.Length + 1));
+							writer.Write((uint)(para.Ref + 1));
 							writer.Write(0);
 						break;
 						case ParagraphType.pic:
@@ -181,15 +185,27 @@ namespace _brinomex.ViewMBook.NMD
 
             for(int i=1;i<data.Length;i++)
             {
+                // 图片以JPG写入，其余为字节数据
+                byte[] bytes = data[i] as byte[];
+                uint type = 1;
+                if (data[i] is Image)
+                {
+                    MemoryStream ms = new MemoryStream();
+                    ((Image)data[i]).Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    bytes = ms.ToArray();
+                    type = 2;
+                }
                 writer.Write(0x72646D63); //'cmdr'
                 writer.Write((uint)0x00);
 
-                writer.Write((uint)((byte[])data[i]).Length);
+                writer.Write((uint)(bytes.Length + 3)); // 数据长度，含末尾3字节
                 writer.Write(0xEAFF0000);
 
-                writer.Write((uint)1); // 数据类型 0x01:文字、0x02:图片、0x03:音频
+                writer.Write(type); // 数据类型 0x01:文字、0x02:图片、0x03:音频
 
                 writer.Write((uint)1); // 压缩算法
+                writer.Write(bytes);
+                writer.Write(new byte[3]);
             }            
             writer.Close();
 		}	
@@ -408,7 +424,7 @@ namespace _brinomex.ViewMBook.NMD
 		/// <summary>
 		/// 内容
 		/// </summary>
-		public Object[] data;
+		public Object[] data = new Object[1];	// 第0项留空，与Read一致
 		#endregion
 		
 		#region 属性
@@ -432,7 +448,7 @@ namespace _brinomex.ViewMBook.NMD
 		/// 章节属性
 		/// </summary>
 		#endregion
-		public Chapter[] cha;
+		public Chapter[] cha = new Chapter[0];
         #endregion
         #region 属性 Chapters
         #region 属性说明
@@ -455,7 +471,7 @@ namespace _brinomex.ViewMBook.NMD
 		/// 文本属性
 		/// </summary>
 		#endregion
-		public Object[] txtData;
+		public Object[] txtData = new Object[0];
         #endregion
 
 		#region 属性 Title
