@@ -362,26 +362,12 @@ namespace _brinomex.ViewMBook.NMD
 						this.语言编码版本=ReadStr(reader,length);
 						break;
 					case 0xF1:
-						reader.ReadBytes(length);
-						break;
 					case 90:
-						reader.ReadBytes(length);
-						break;
 					case 91:
-						reader.ReadBytes(length);
-						break;
 					case 92:
-						reader.ReadBytes(length);
-						break;
 					case 93:
-						reader.ReadBytes(length);
-						break;
 					case 94:
-						reader.ReadBytes(length);
-						break;
 					case 95:
-						reader.ReadBytes(length);
-						break;
 					default:
 						reader.ReadBytes(length);
 						break;
