@@ -114,9 +114,9 @@ namespace _brinomex.ViewMBook.Tests
 			NMD.NMDFile maker = new NMD.NMDFile();
 			BinaryWriter writer = new BinaryWriter(File.Create(path));
 			writer.Write(3685404959);
-			Books.Call(maker, "WriteRgion", writer, (byte)160, "<chapter><p type=\"aud\"><name>song</name><ref>1</ref></p></chapter>");
+			Books.Call(maker, "WriteRegion", writer, (byte)160, "<chapter><p type=\"aud\"><name>song</name><ref>1</ref></p></chapter>");
 			Books.Call(maker, "WriteMp3", writer, Path.Combine(folder, "song.mp3"));
-			Books.Call(maker, "WriteRgion", writer, (byte)161, "<index><chapter>音频</chapter></index>");
+			Books.Call(maker, "WriteRegion", writer, (byte)161, "<index><chapter>音频</chapter></index>");
 			writer.Close();
 
 			Environment.SetEnvironmentVariable("tmp", folder);

@@ -175,14 +175,14 @@ namespace _brinomex.ViewMBook.NMD
 			#endregion
 
 			#region 书 index
-			WriteRgion(writer, 160,"<chapter><p type=\"pic\"><name>haibao_1</name><ref>1</ref></p><p type=\"adv\"><name>完美视听享受  尽在掌上书院</name></p><p type=\"pic\"><name>haibao_2</name><ref>2</ref></p><p type=\"txt\"><ref>1</ref></p><p type=\"pic\"><name>haibao_3</name><ref>3</ref></p><p type=\"txt\"><ref>2</ref></p></chapter>");
+			WriteRegion(writer, 160,"<chapter><p type=\"pic\"><name>haibao_1</name><ref>1</ref></p><p type=\"adv\"><name>完美视听享受  尽在掌上书院</name></p><p type=\"pic\"><name>haibao_2</name><ref>2</ref></p><p type=\"txt\"><ref>1</ref></p><p type=\"pic\"><name>haibao_3</name><ref>3</ref></p><p type=\"txt\"><ref>2</ref></p></chapter>");
 			WriteJpg(writer,"c:\\1.jpg"); 
 			WriteJpg(writer,"c:\\2.jpg"); 
 			WriteJpg(writer,"c:\\3.jpg"); 
 			WriteJpg(writer,"c:\\0.jpg"); 
-			WriteRgion(writer, 162,"发动机富克拉三大件服务ieojrdjflkasdf发发wefasdf送地方we");
-			WriteRgion(writer, 162,"哦撇京腔werfka；速度飞快weopjrsdfjwe 可怜见阿飞；wej");
-			this.WriteRgion(writer,161,"<index><chapter>测试01</chapter></index>");
+			WriteRegion(writer, 162,"发动机富克拉三大件服务ieojrdjflkasdf发发wefasdf送地方we");
+			WriteRegion(writer, 162,"哦撇京腔werfka；速度飞快weopjrsdfjwe 可怜见阿飞；wej");
+			this.WriteRegion(writer,161,"<index><chapter>测试01</chapter></index>");
 			#endregion
  
 
@@ -224,7 +224,7 @@ namespace _brinomex.ViewMBook.NMD
 		/// <param name="writer"></param>
 		/// <param name="type"></param>
 		/// <param name="str"></param>
-		private void WriteRgion(BinaryWriter writer, Byte type, String str)
+		private void WriteRegion(BinaryWriter writer, Byte type, String str)
 		{ 
 			Random rnd =new Random();
 			writer.Write('#');
@@ -283,10 +283,10 @@ namespace _brinomex.ViewMBook.NMD
 			// 循环读直到结束
 			do 
 			{
-			} while (ReadRgion(reader) && reader.BaseStream.Position <reader.BaseStream.Length);
+			} while (ReadRegion(reader) && reader.BaseStream.Position <reader.BaseStream.Length);
 		}
 
-		private bool ReadRgion(BinaryReader reader)
+		private bool ReadRegion(BinaryReader reader)
 		{
 			byte type;
 			int  length;
