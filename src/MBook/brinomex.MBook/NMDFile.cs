@@ -44,7 +44,7 @@ namespace _brinomex.ViewMBook.NMD
 		public string 时间2 = DateTime.Now.ToShortTimeString();
 		public string 日期3 = DateTime.Now.ToShortDateString();
 		public string 时间3 = DateTime.Now.ToShortTimeString();
-		public string s0="E游未尽";
+		public string 软件名称="E游未尽";
 		
 		public NMDFile()	
 		{
@@ -114,8 +114,8 @@ namespace _brinomex.ViewMBook.NMD
 			//81 软件名称
 			writer.Write('%');
 			writer.Write((byte)81);
-			writer.Write((short)(s0.Length*2));
-			writer.Write(System.Text.Encoding.Unicode.GetBytes(s0)); 
+			writer.Write((short)(软件名称.Length*2));
+			writer.Write(System.Text.Encoding.Unicode.GetBytes(软件名称)); 
 			//82 日期2
 			writer.Write('%');
 			writer.Write((byte)82);
@@ -231,22 +231,22 @@ namespace _brinomex.ViewMBook.NMD
 			writer.Write((byte)type);
 			if (type == 162) writer.Write((ushort)rnd.Next(4095));
 
-			byte[] reverse = Encoding.Unicode.GetBytes(str);
+			byte[] input = Encoding.Unicode.GetBytes(str);
 
-			byte[] bufferCOMPRESSION = new byte[32768];
+			byte[] buffer = new byte[32768];
 
-			Deflater deflaterCOMPRESSION = new Deflater(Deflater.BEST_COMPRESSION, false);
+			Deflater deflater = new Deflater(Deflater.BEST_COMPRESSION, false);
 
-			deflaterCOMPRESSION.SetInput(reverse);
-			deflaterCOMPRESSION.Finish();
-			deflaterCOMPRESSION.Deflate(bufferCOMPRESSION);
+			deflater.SetInput(input);
+			deflater.Finish();
+			deflater.Deflate(buffer);
 
-			byte[] tmp = new byte[deflaterCOMPRESSION.TotalOut];
+			byte[] tmp = new byte[deflater.TotalOut];
 
-			Array.Copy(bufferCOMPRESSION, 0, tmp, 0, tmp.Length);
+			Array.Copy(buffer, 0, tmp, 0, tmp.Length);
 
-			writer.Write((Int32)deflaterCOMPRESSION.TotalOut);
-			writer.Write((Int32)reverse.Length);
+			writer.Write((Int32)deflater.TotalOut);
+			writer.Write((Int32)input.Length);
 			writer.Write(tmp);
 
 		}
@@ -326,7 +326,7 @@ namespace _brinomex.ViewMBook.NMD
 						byte[] buf = reader.ReadBytes(length);
 						break;
 					case 81:
-						this.s0=ReadStr(reader,length);
+						this.软件名称=ReadStr(reader,length);
 						break;
 					case 82:
 						this.日期2=ReadStr(reader,length);
@@ -402,14 +402,14 @@ namespace _brinomex.ViewMBook.NMD
 						length = reader.ReadInt32(); //dword
 						length2 = reader.ReadInt32(); //dword
 						value = ReadZipStr(reader, length,length2);
-						解析2(value);
+						解析区域(value);
 						break;
 					case 162:
 						reader.ReadInt16();	//word 
 						length = reader.ReadInt32(); //dword 数据长度
 						length2 = reader.ReadInt32(); //dword
 						value = ReadZipStr(reader,length,length2);
-						解析2(value);
+						解析区域(value);
 						break;
 				}
 				return true;
@@ -473,17 +473,17 @@ namespace _brinomex.ViewMBook.NMD
 		}
 
 		
-		private void 解析2(string v)
+		private void 解析区域(string v)
 		{
 			if (v.StartsWith("<chapter>"))
 				Chapters.Add(new Chapter(v));
 			else
 				if (v.StartsWith("<index>"))
-				解析(v);
+				解析索引(v);
 			else
 				txtData.Add(v);
 		}
-		private void 解析(string v)
+		private void 解析索引(string v)
 		{
 			int i=0;
 			int m = v.IndexOf("<chapter>");
