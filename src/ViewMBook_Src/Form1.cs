@@ -155,7 +155,7 @@ namespace _brinomex.ViewMBook
 				{
 					case BookType.文字:
 						panel1.Visible = false;
-						foreach (UMD.Chapter chapter in umdFile.Chapters) listViewChapters.Items.Add((ListViewItem)chapter);
+						foreach (UMD.Chapter chapter in umdFile.Chapters) listViewChapters.Items.Add(chapter);
 						if (listViewChapters.Items.Count > 0) listViewChapters.Items[0].Selected = true;
 						return;
 					case BookType.写真:

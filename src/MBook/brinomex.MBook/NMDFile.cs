@@ -228,7 +228,7 @@ namespace _brinomex.ViewMBook.NMD
 		{ 
 			Random rnd =new Random();
 			writer.Write('#');
-			writer.Write((byte)type);
+			writer.Write(type);
 			if (type == 162) writer.Write((ushort)rnd.Next(4095));
 
 			byte[] input = Encoding.Unicode.GetBytes(str);
@@ -246,7 +246,7 @@ namespace _brinomex.ViewMBook.NMD
 			Array.Copy(buffer, 0, tmp, 0, tmp.Length);
 
 			writer.Write((Int32)deflater.TotalOut);
-			writer.Write((Int32)input.Length);
+			writer.Write(input.Length);
 			writer.Write(tmp);
 
 		}
@@ -323,7 +323,7 @@ namespace _brinomex.ViewMBook.NMD
 						break;
 					case 8 ://语言编码32
 						
-						byte[] buf = reader.ReadBytes(length);
+						reader.ReadBytes(length);
 						break;
 					case 81:
 						this.软件名称=ReadStr(reader,length);
@@ -438,8 +438,7 @@ namespace _brinomex.ViewMBook.NMD
 					break;
 				output.Write(chunk, 0, count);
 			}
-			string v = encoding.GetString(output.GetBuffer(),0,(int)output.Length);
-			return v;
+			return encoding.GetString(output.GetBuffer(),0,(int)output.Length);
 		}
 
 		private static byte[] ReadBlock(BinaryReader reader, int length)
@@ -453,8 +452,7 @@ namespace _brinomex.ViewMBook.NMD
 		private string ReadStr(BinaryReader reader, int length)
 		{ 
 			byte[] buf = reader.ReadBytes(length);
-			string v=encoding.GetString(buf,0,buf.Length);
-			return v;
+			return encoding.GetString(buf,0,buf.Length);
 		}
 
 		private string getChapter()
@@ -556,11 +554,10 @@ namespace _brinomex.ViewMBook.NMD
 			int n=v.IndexOf("\"",m);
 			string str=v.Substring(m,n-m);
 
-			ParagraphType p = ParagraphType.txt;
-			TypeConverter tc = new EnumConverter(p.GetType());
+			TypeConverter tc = new EnumConverter(typeof(ParagraphType));
 			Type = (ParagraphType)tc.ConvertFrom(str);
 
-			if ( Type != 0)
+			if ( Type != ParagraphType.txt)
 			{ 
 			    m=v.IndexOf("<name>",n)+6;
 				n=v.IndexOf("</",m);
