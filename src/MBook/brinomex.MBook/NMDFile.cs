@@ -501,7 +501,7 @@ namespace _brinomex.ViewMBook.NMD
 		}
 	}
 
-	//段落段落
+	//段落
 	public class Paragraph
 	{ 
 		private ParagraphType _type;

@@ -232,44 +232,44 @@ namespace _brinomex.ViewMBook.NMD
 
 			// 读取小说标题
             {
-                int drv = r.ReadInt32(); // NM类型长度 (4字节)
+                int length = r.ReadInt32(); // NM类型长度 (4字节)
                 flag = r.ReadUInt32(); // NM类型 (4字节)
                 flag = r.ReadUInt32(); // 扩展类型 (4字节)
                 flag = r.ReadUInt32(); // 编码标志 (4字节)
-                r.ReadBytes(drv); 
+                r.ReadBytes(length); 
             }
             {
-				// 朝读取副标题
-                int drv = r.ReadInt32(); // NM类型长度 (4字节)
+				// 读取副标题
+                int length = r.ReadInt32(); // NM类型长度 (4字节)
                 flag = r.ReadUInt32(); // NM类型 (4字节)
                 flag = r.ReadUInt32(); // 扩展类型 (4字节)
                 flag = r.ReadUInt32(); // 编码标志 (4字节)
-                r.ReadBytes(drv);
+                r.ReadBytes(length);
             }
             {
 				// 读取简介
-				int drv = r.ReadInt32(); // NM类型长度 (4字节)
+				int length = r.ReadInt32(); // NM类型长度 (4字节)
                 flag = r.ReadUInt32(); // NM类型 (4字节)
                 flag = r.ReadUInt32(); // 扩展类型 (4字节)
                 flag = r.ReadUInt32(); // 编码标志 (4字节)
-                r.ReadBytes(drv);
+                r.ReadBytes(length);
             }
             {
 				// 读取关键字
-				int drv = r.ReadInt32(); // NM类型长度 (4字节)
+				int length = r.ReadInt32(); // NM类型长度 (4字节)
                 flag = r.ReadUInt32(); // NM类型 (4字节)
                 flag = r.ReadUInt32(); // 扩展类型 (4字节)
                 flag = r.ReadUInt32(); // 编码标志 (4字节)
-                r.ReadBytes(drv);
+                r.ReadBytes(length);
                 
             }
             {
 				// 读取作者
-				int drv = r.ReadInt32(); // NM类型长度 (4字节)
+				int length = r.ReadInt32(); // NM类型长度 (4字节)
                 flag = r.ReadUInt32(); // NM类型 (4字节)
                 flag = r.ReadUInt32(); // 扩展类型 (4字节)
                 flag = r.ReadUInt32(); // 编码标志 (4字节)
-                r.ReadBytes(drv);
+                r.ReadBytes(length);
                 
             }
 
@@ -306,9 +306,9 @@ namespace _brinomex.ViewMBook.NMD
 
                     Paragraph pa = new Paragraph();
                     ps.Add(pa);
-                    int cp = r.ReadInt32();
+                    int paragraphType = r.ReadInt32();
                     r.ReadInt32();
-                    if (cp == 0)
+                    if (paragraphType == 0)
                     {
                         len2 = r.ReadInt32();
                         flag = r.ReadUInt32();
@@ -327,7 +327,7 @@ namespace _brinomex.ViewMBook.NMD
                         pa.Name = name;
                         pa.Type = ParagraphType.txt;
                     }
-                    else if (cp == 1)
+                    else if (paragraphType == 1)
                     {
                         r.ReadUInt32(); // 0x84520000
                         r.ReadUInt32(); // 00000100
@@ -339,7 +339,7 @@ namespace _brinomex.ViewMBook.NMD
                         pa.Name = "[王图]";
                         pa.Type = ParagraphType.pic;
                     }
-                    else if (cp == 3)
+                    else if (paragraphType == 3)
                     {
                         r.ReadUInt32(); // 0x84540000
                         r.ReadUInt32(); // 00000100
@@ -351,7 +351,7 @@ namespace _brinomex.ViewMBook.NMD
                         pa.Name = "[音讯]";
                         pa.Type = ParagraphType.aud;
                     }
-                    else if (cp == 4)
+                    else if (paragraphType == 4)
                     {
                         len2 = r.ReadInt32();
                         r.ReadUInt32();
@@ -389,27 +389,27 @@ namespace _brinomex.ViewMBook.NMD
             {
                 flag = r.ReadUInt32(); // cmdr
                 flag = r.ReadUInt32();
-                int ic = r.ReadInt32();
+                int dataLength = r.ReadInt32();
 
                 flag = r.ReadUInt32(); // eaff
 
-                int it = r.ReadInt32();
-                int ip = r.ReadInt32();
+                int dataType = r.ReadInt32();
+                int compression = r.ReadInt32();
 
-                switch (it)
+                switch (dataType)
                 {
                     case 1:
-						data[i] = r.ReadBytes(ic - 3);
+						data[i] = r.ReadBytes(dataLength - 3);
                         break;
                     case 2:
-                        MemoryStream ms = new MemoryStream(r.ReadBytes(ic - 3));
+                        MemoryStream ms = new MemoryStream(r.ReadBytes(dataLength - 3));
                         data[i] = Bitmap.FromStream(ms);
                         break;
                     case 3:
-                        data[i] = r.ReadBytes(ic - 3);
+                        data[i] = r.ReadBytes(dataLength - 3);
                         break;
                     default:
-                        data[i] = r.ReadBytes(ic - 3);
+                        data[i] = r.ReadBytes(dataLength - 3);
                         break;
                 }
                 r.ReadBytes(3);

@@ -62,11 +62,11 @@ namespace _brinomex.ViewMBook.NMD
 		{
 			set
 			{
-				re_f = value;
+				reference = value;
 			}
 			get
 			{
-				return re_f;
+				return reference;
 			}
 		}
 		#endregion
@@ -76,7 +76,7 @@ namespace _brinomex.ViewMBook.NMD
 		/// <summary>
 		/// 引用
 		/// </summary>
-		private int re_f;
+		private int reference;
 		/// <summary>
 		/// 名称
 		/// </summary>
